@@ -325,7 +325,7 @@ namespace WinUI.Draw
                 // so a '-' inside a picture line cuts this section short.
                 foreach (var item in s.Substring(posPictures, slStart - posPictures).Split(sl, StringSplitOptions.RemoveEmptyEntries))
                 {
-                    var arr = item.Split(':');
+                    var arr = item.Split(new char[] { ':' }, 2);
                     if (arr.Length >= 2)
                     {
                         string type = arr[0];
