@@ -1,3 +1,6 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Xunit;
 
 namespace WinUI.Tests
@@ -36,6 +39,19 @@ namespace WinUI.Tests
         public void ClosingTheServerEndsRun()
         {
             Assert.True(new Rig().Close());
+        }
+
+        [Fact]
+        public void RunEndsWhenNoServerListens()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Thread ui = new Thread(() => new Entry().Run("{\"ip\":\"127.0.0.1\",\"port\":" + port + "}"));
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            Assert.True(ui.Join(10000));
         }
     }
 }

@@ -16,11 +16,12 @@ namespace WinUI.Tests
             {
                 ulong h = rig.Window(100, 100, 420, 340);
                 rig.Call("EnablePTZControl", h, 1);
-                Rig.Xdotool("mousemove 260 110 click 1");
+                // 10 degrees left of Top still lies in Top's sector.
+                Rig.Xdotool("mousemove 241 110 click 1");
                 Assert.Equal(0, (int)rig.Event("Down")["value"]);
                 var click = rig.Event("Click");
                 Assert.Equal(h, (ulong)click["handle"]);
-                Assert.Equal(160, (int)click["x"]);
+                Assert.Equal(141, (int)click["x"]);
                 Assert.Equal(10, (int)click["y"]);
                 Assert.Equal(0, (int)rig.Event("Up")["value"]);
                 Rig.Xdotool("mousemove 110 330 sleep 1 click 1");
