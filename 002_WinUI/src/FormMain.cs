@@ -643,6 +643,7 @@ namespace WinUI
                     return;
                 }
                 UILog.Debug("SetWindowsHookEx success.");
+                Success = true;
             }
         }
 
@@ -677,9 +678,9 @@ namespace WinUI
                     int button = 0x400000;
                     int clickCount = 0;
                     MouseHookStruct mouseInfo = (MouseHookStruct)Marshal.PtrToStructure(lParam, typeof(MouseHookStruct));
-                    // Only Point and MouseData are read. MouseData goes in unchanged as the delta
-                    // argument.
-                    MouseEventArgs e = new MouseEventArgs((MouseButtons)button, clickCount, mouseInfo.Point.x, mouseInfo.Point.y, mouseInfo.MouseData);
+                    // Only Point and MouseData are read. MouseData's high word, the wheel delta,
+                    // goes in as the delta argument.
+                    MouseEventArgs e = new MouseEventArgs((MouseButtons)button, clickCount, mouseInfo.Point.x, mouseInfo.Point.y, mouseInfo.MouseData >> 16);
                     OnMouseActivity(this, e);
                 }
             }

@@ -204,7 +204,7 @@ namespace WinUI
         }
 
         /// <summary>
-        /// Runs on the hook's thread; e holds the screen point and the hook's MouseData.
+        /// Runs on the hook's thread; e holds the screen point and the wheel delta.
         /// </summary>
         private void hook_MouseWheel(object sender, MouseEventArgs e)
         {
@@ -216,7 +216,7 @@ namespace WinUI
             {
                 if (this.Visible && this.Bounds.Contains(e.X, e.Y))
                 {
-                    Send(EventType.Wheel, display.PointToClient(new Point(e.X, e.Y)), e.Delta >> 16);
+                    Send(EventType.Wheel, display.PointToClient(new Point(e.X, e.Y)), e.Delta);
                 }
             }));
         }

@@ -13,12 +13,13 @@ namespace WinUI.Tests
             + "f:tri -t p -p @i0,@i1,@o2,@i1,@i0,@o3 -f 1 -c #FFFF00 -fc #FFFF00 -w 1\n"
             + "f:cur -t r -p mx,my,@o0,@o1 -f 1 -c #FF00FF -fc #FF00FF -w 1\n"
             + "f:label -t t -p @i0,@i1,@i2,@i3 -c #FFFFFF\n"
+            + "f:ring -t e -p @o0,@o1,@o2,@o3 -f 1 -c #FFFFFF -fc #00FFFF -w 5\n"
             + "s:0.5\nf:half -t r -p @i0,@i1,@i2,@i3 -f 1 -c #FFFFFF -fc #FFFFFF -w 1\n"
             + "s:1\nf:bad -t r -p @i0,@i1,@i2,@i3\n";
 
         const string Params = "[{'fn':'box','i':[10,10,50,50]},{'fn':'oval','f':[60.7,10,100,50]},"
             + "{'fn':'bar','f':[0.375,0.5,0.625]},{'fn':'tri','i':[200,10,60,60]},{'fn':'cur','i':[20,20]},"
-            + "{'fn':'label','s':['WWWWWWWW','ll'],'i':[10,150,150,200]},"
+            + "{'fn':'label','s':['WWWWWWWW','ll'],'i':[10,150,150,200]},{'fn':'ring','i':[270,80,40,30]},"
             + "{'fn':'half','i':[200,180,300,230]},{'fn':'bad'}]";
 
         [Fact]
@@ -69,6 +70,8 @@ namespace WinUI.Tests
                     Assert.Equal(Color.FromArgb(255, 255, 0), screen.GetPixel(315, 125));
                     Assert.Equal(Color.FromArgb(255, 0, 255), screen.GetPixel(360, 260));
                     Assert.Equal(Color.FromArgb(0, 0, 0), screen.GetPixel(345, 245));
+                    Assert.Equal(Color.FromArgb(255, 255, 255), screen.GetPixel(368, 195));
+                    Assert.Equal(Color.FromArgb(0, 255, 255), screen.GetPixel(390, 195));
                     Assert.InRange(screen.GetPixel(350, 305).R, 126, 128);
                     bool text = false;
                     for (int x = 110; x < 250; x++)

@@ -44,16 +44,22 @@ namespace WinUI.Tests
         [Fact]
         public void WheelOverAShownWindowGivesItsDelta()
         {
+            int delta = 0;
+            MouseEventHandler handler = (s, e) => delta = e.Delta;
             using (Rig rig = new Rig())
             {
+                MouseHook.GetInstance().AddMouseWheelHandler(handler);
                 ulong h = rig.Window(100, 100, 420, 340);
                 Rig.Xdotool("mousemove 700 600 click 4");
                 Assert.Null(rig.Event("Wheel", 1000));
+                Assert.Equal(120, delta);
                 Rig.Xdotool("mousemove 260 220 click 4 click 5");
                 var wheel = rig.Event("Wheel");
                 Assert.Equal(h, (ulong)wheel["handle"]);
                 Assert.Equal(120, (int)wheel["value"]);
                 Assert.Equal(-120, (int)rig.Event("Wheel")["value"]);
+                Assert.Equal(-120, delta);
+                MouseHook.GetInstance().RemoveMouseWheelHandler(handler);
             }
         }
 

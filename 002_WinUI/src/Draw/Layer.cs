@@ -97,15 +97,16 @@ namespace WinUI.Draw
                     {
                         using (Brush b = new SolidBrush(func.FillColor))
                         {
-                            // Positions are resolved twice, once for fill and once for outline, so
-                            // an 'o' offset in the outline builds on the fill's last values rather
-                            // than starting fresh.
+                            // Positions are resolved twice, once for fill and once for outline;
+                            // i and j start fresh for the outline so an 'o' offset lands on the fill.
                             g.FillEllipse(b, Rectangle.FromLTRB(getInt(func.Pos[0], pa, mouse, width, height, ref i)
                                 , getInt(func.Pos[1], pa, mouse, width, height, ref j)
                                 , getInt(func.Pos[2], pa, mouse, width, height, ref i)
                                 , getInt(func.Pos[3], pa, mouse, width, height, ref j)));
                         }
                     }
+                    i = 0;
+                    j = 0;
                     using (Pen p = new Pen(func.Color, func.PenWidth))
                     {
                         g.DrawEllipse(p, Rectangle.FromLTRB(getInt(func.Pos[0], pa, mouse, width, height, ref i)
@@ -432,7 +433,11 @@ namespace WinUI.Draw
                 if (str.StartsWith("f:"))
                 {
                     var a = str.Substring(2);
-                    layer.FuncList.Add(ParseFunction(a));
+                    Function func = ParseFunction(a);
+                    if (func.Name != null)
+                    {
+                        layer.FuncList.Add(func);
+                    }
                 }
             }
             layer.RefreshDic();
