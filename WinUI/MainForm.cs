@@ -40,7 +40,7 @@ namespace WinUI
 
     
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void MainForm_Load(object sender, EventArgs e)
         {
             // Combined with Minimized and ShowInTaskbar false from InitializeComponent, this keeps
             // the host window out of sight.
@@ -60,14 +60,14 @@ namespace WinUI
         /// <returns></returns>
         public ulong CreateWindow()
         {
-            ulong intPtr = 0;
-            // Invoke blocks until the UI thread has run the lambda, so intPtr already holds the
+            ulong handle = 0;
+            // Invoke blocks until the UI thread has run the lambda, so handle already holds the
             // result when it is returned below.
             if (this.InvokeRequired)
             {
                 this.Invoke(new MethodInvoker(() =>
                 {
-                    intPtr = CreateWindow();
+                    handle = CreateWindow();
                 }));
             }
             else
@@ -96,13 +96,13 @@ namespace WinUI
                 {
                     UILog.Debug("always create <0 handle");
                 }
-                intPtr = WinApi.IntPtr2UInt64(form.Handle);
-                form.SetMsgHandle(intPtr);
+                handle = WinApi.IntPtr2UInt64(form.Handle);
+                form.SetMsgHandle(handle);
                 // Dictionary.Add throws ArgumentException if this handle is already a key.
-                fDic.Add(intPtr, form);
+                fDic.Add(handle, form);
             }
 
-            return intPtr;
+            return handle;
         }
         /// <summary>
         /// 释放窗体
@@ -203,22 +203,22 @@ namespace WinUI
         /// <summary>
         /// Returns 0 when the handle is unknown or form.GetDisplay throws.
         /// </summary>
-        internal ulong GetDisplay(ulong intPtr)
+        internal ulong GetDisplay(ulong handle)
         {
             ulong ret = 0;
             if (this.InvokeRequired)
             {
                 this.Invoke(new MethodInvoker(() =>
                 {
-                    ret = GetDisplay(intPtr);
+                    ret = GetDisplay(handle);
                 }));
                 return ret;
             }
-            if (fDic.ContainsKey(intPtr))
+            if (fDic.ContainsKey(handle))
             {
                 try
                 {
-                    SinglePlayerForm form = fDic[intPtr];
+                    SinglePlayerForm form = fDic[handle];
                     ret = form.GetDisplay();
                 }
                 catch (Exception ex)
@@ -229,23 +229,23 @@ namespace WinUI
             return ret;
         }
 
-        public void SetLimit(ulong intPtr, WindowPoint[] windowPoint)
+        public void SetLimit(ulong handle, WindowPoint[] windowPoint)
         {
             if (this.InvokeRequired)
             {
                 this.Invoke(new MethodInvoker(() =>
                 {
-                    SetLimit(intPtr, windowPoint);
+                    SetLimit(handle, windowPoint);
                 }));
                 return;
             }
             // Exactly two points are required; any other input is ignored. They are passed in
             // order as the first and second argument.
-            if (fDic.ContainsKey(intPtr) && windowPoint != null && windowPoint.Length == 2)
+            if (fDic.ContainsKey(handle) && windowPoint != null && windowPoint.Length == 2)
             {
                 try
                 {
-                    SinglePlayerForm form = fDic[intPtr];
+                    SinglePlayerForm form = fDic[handle];
                     form.SetLimit(windowPoint[0], windowPoint[1]);
                 }
                 catch (Exception ex)
@@ -255,21 +255,21 @@ namespace WinUI
             }
         }
 
-        internal void SetWindowState(ulong intPtr)
+        internal void SetWindowState(ulong handle)
         {
             if (this.InvokeRequired)
             {
                 this.Invoke(new MethodInvoker(() =>
                 {
-                    SetWindowState(intPtr);
+                    SetWindowState(handle);
                 }));
                 return;
             }
-            if (fDic.ContainsKey(intPtr))
+            if (fDic.ContainsKey(handle))
             {
                 try
                 {
-                    SinglePlayerForm form = fDic[intPtr];
+                    SinglePlayerForm form = fDic[handle];
                     // Restores a minimized or maximized player; a window that is already Normal is
                     // left untouched.
                     if (form.WindowState != FormWindowState.Normal)
@@ -287,23 +287,23 @@ namespace WinUI
         /// <summary>
         /// 设置有无云台控制
         /// </summary>
-        /// <param name="intPtr"></param>
+        /// <param name="handle"></param>
         /// <param name="ptzType"></param>
-        public void EnablePTZControl(ulong intPtr, int ptzType)
+        public void EnablePTZControl(ulong handle, int ptzType)
         {
             if (this.InvokeRequired)
             {
                 this.Invoke(new MethodInvoker(() =>
                 {
-                    EnablePTZControl(intPtr, ptzType);
+                    EnablePTZControl(handle, ptzType);
                 }));
                 return;
             }
-            if (fDic.ContainsKey(intPtr))
+            if (fDic.ContainsKey(handle))
             {
                 try
                 {
-                    SinglePlayerForm form = fDic[intPtr];
+                    SinglePlayerForm form = fDic[handle];
                     form.EnablePTZControl = ptzType;
                 }
                 catch (Exception ex)
@@ -316,23 +316,23 @@ namespace WinUI
         /// <summary>
         /// 设置是否是观察鼠标移动模式
         /// </summary>
-        /// <param name="intPtr"></param>
+        /// <param name="handle"></param>
         /// <param name="isSpyMouseMove"></param>
-        public void EnableMouseMove(ulong intPtr, bool isSpyMouseMove)
+        public void EnableMouseMove(ulong handle, bool isSpyMouseMove)
         {
             if (this.InvokeRequired)
             {
                 this.Invoke(new MethodInvoker(() =>
                 {
-                    EnableMouseMove(intPtr, isSpyMouseMove);
+                    EnableMouseMove(handle, isSpyMouseMove);
                 }));
                 return;
             }
-            if (fDic.ContainsKey(intPtr))
+            if (fDic.ContainsKey(handle))
             {
                 try
                 {
-                    SinglePlayerForm form = fDic[intPtr];
+                    SinglePlayerForm form = fDic[handle];
                     form.EnableMouseMove = isSpyMouseMove;
                 }
                 catch (Exception ex)
@@ -342,19 +342,19 @@ namespace WinUI
             }
         }
 
-        public void SetDrawPre(ulong intPtr, string flag, string drawPre)
+        public void SetDrawPre(ulong handle, string flag, string drawPre)
         {
             if(this.InvokeRequired)
             {
                 this.Invoke(new MethodInvoker(() =>
                 {
-                    SetDrawPre(intPtr,flag,drawPre);
+                    SetDrawPre(handle,flag,drawPre);
                 }));
                 return;
             }
-            if (fDic.ContainsKey(intPtr))
+            if (fDic.ContainsKey(handle))
             {
-                SinglePlayerForm form = fDic[intPtr];
+                SinglePlayerForm form = fDic[handle];
                 try
                 {
                     form.SetDrawPre(flag, drawPre);
@@ -366,19 +366,19 @@ namespace WinUI
             }
         }
 
-        public void SetDrawParams(ulong intPtr, string flag, string drawParams)
+        public void SetDrawParams(ulong handle, string flag, string drawParams)
         {
             if(this.InvokeRequired)
             {
                 this.Invoke(new MethodInvoker(() =>
                 {
-                    SetDrawParams(intPtr, flag, drawParams);
+                    SetDrawParams(handle, flag, drawParams);
                 }));
                 return;
             }
-            if (fDic.ContainsKey(intPtr))
+            if (fDic.ContainsKey(handle))
             {
-                SinglePlayerForm form = fDic[intPtr];
+                SinglePlayerForm form = fDic[handle];
                 try
                 {
                     form.SetDrawParams(flag, drawParams);
@@ -389,19 +389,19 @@ namespace WinUI
                 }
             }
         }
-        public void CloseDraw(ulong intPtr, string flag)
+        public void CloseDraw(ulong handle, string flag)
         {
             if (this.InvokeRequired)
             {
                 this.Invoke(new MethodInvoker(() =>
                 {
-                    CloseDraw(intPtr, flag);
+                    CloseDraw(handle, flag);
                 }));
                 return;
             }
-            if (fDic.ContainsKey(intPtr))
+            if (fDic.ContainsKey(handle))
             {
-                SinglePlayerForm form = fDic[intPtr];
+                SinglePlayerForm form = fDic[handle];
                 try
                 {
                     form.CloseDraw(flag);
@@ -413,29 +413,29 @@ namespace WinUI
             }
         }
 
-        public void NeedBringToFront(ulong intPtr)
+        public void NeedBringToFront(ulong handle)
         {
             if(this.InvokeRequired)
             {
                 this.Invoke(new MethodInvoker(() =>
                 {
-                    NeedBringToFront(intPtr);
+                    NeedBringToFront(handle);
                 }));
                 return;
             }
-            if (fDic.ContainsKey(intPtr))
+            if (fDic.ContainsKey(handle))
             {
-                SinglePlayerForm form = fDic[intPtr];
+                SinglePlayerForm form = fDic[handle];
                 try
                 {
                     // A form disposed elsewhere is dropped from fDic here, so later calls skip it.
                     if (form.Disposing || form.IsDisposed)
                     {
-                        fDic.Remove(intPtr);
+                        fDic.Remove(handle);
                         return;
                     }
                     // The key itself is used as the native window handle.
-                    WinApi.BringWindowToTop(new UIntPtr(intPtr));
+                    WinApi.BringWindowToTop(new UIntPtr(handle));
                 }
                 catch (Exception ex)
                 {
@@ -444,19 +444,19 @@ namespace WinUI
             }
         }
 
-        public void SetMouseIcon(ulong intPtr, EnumPtzCtrl flag)
+        public void SetMouseIcon(ulong handle, EnumPtzCtrl flag)
         {
             if (this.InvokeRequired)
             {
                 this.Invoke(new MethodInvoker(() =>
                 {
-                    SetMouseIcon(intPtr, flag);
+                    SetMouseIcon(handle, flag);
                 }));
                 return;
             }
-            if (fDic.ContainsKey(intPtr))
+            if (fDic.ContainsKey(handle))
             {
-                SinglePlayerForm form = fDic[intPtr];
+                SinglePlayerForm form = fDic[handle];
                 try
                 {
                     form.SetMouseIconByPtzStatu(flag);
@@ -468,23 +468,23 @@ namespace WinUI
             }
         }
 
-        public void TransmitMouseDown(ulong intPtr, uint xpPort, bool v)
+        public void TransmitMouseDown(ulong handle, uint xpPort, bool isDown)
         {
             if (this.InvokeRequired)
             {
                 this.Invoke(new MethodInvoker(() =>
                 {
-                    TransmitMouseDown(intPtr, xpPort,v);
+                    TransmitMouseDown(handle, xpPort,isDown);
                 }));
                 return;
             }
-            if (fDic.ContainsKey(intPtr))
+            if (fDic.ContainsKey(handle))
             {
-                SinglePlayerForm form = fDic[intPtr];
+                SinglePlayerForm form = fDic[handle];
                 try
                 {
                     // Note the argument order: the flag comes first here, the port second.
-                    form.TransmitMouseDown(v, xpPort);
+                    form.TransmitMouseDown(isDown, xpPort);
                 }
                 catch (Exception ex)
                 {
@@ -515,7 +515,7 @@ namespace WinUI
             this.ShowInTaskbar = false;
             this.Text = "Form1";
             this.WindowState = FormWindowState.Minimized;
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.MainForm_Load);
             this.ResumeLayout(false);
         }
 
