@@ -180,9 +180,7 @@ namespace WinUI
                         for (int i = 0; i < wpa.Length; ++i)
                         {
                             points[i] = new Point(wpa[i].X, wpa[i].Y);
-                            // Type 1 is PathPointType.Line, so each polygon is built from straight
-                            // segments.
-                            bytes[i] = 1;
+                            bytes[i] = (byte)PathPointType.Line;
                         }
                         using (GraphicsPath gp = new GraphicsPath(points, bytes))
                         {
@@ -552,8 +550,8 @@ namespace WinUI
         /// </summary>
         static int _hMouseHook = 0; //鼠标句柄 
 
-        static readonly MouseHook m = new MouseHook();
-        private event MouseEventHandler OnMouseActivity;
+        static readonly MouseHook instance = new MouseHook();
+        private event MouseEventHandler OnMouseWheel;
 
         #region Interops
         [DllImport("user32.dll", CharSet = CharSet.Auto, CallingConvention = CallingConvention.StdCall)]
@@ -600,17 +598,17 @@ namespace WinUI
 
         public static MouseHook GetInstance()
         {
-            return m;
+            return instance;
         }
 
         public void AddMouseWheelHandler(MouseEventHandler h)
         {
-            OnMouseActivity += h;
+            OnMouseWheel += h;
         }
 
         public void RemoveMouseWheelHandler(MouseEventHandler h)
         {
-            OnMouseActivity -= h;
+            OnMouseWheel -= h;
         }
 
         public bool Success { get; private set; }
@@ -673,15 +671,13 @@ namespace WinUI
             {
                 // Handlers are checked first so lParam is only marshalled when someone is
                 // listening.
-                if (OnMouseActivity != null && wParam == WM_MOUSEWHEEL)
+                if (OnMouseWheel != null && wParam == WM_MOUSEWHEEL)
                 {
-                    int button = 0x400000;
-                    int clickCount = 0;
                     MouseHookStruct mouseInfo = (MouseHookStruct)Marshal.PtrToStructure(lParam, typeof(MouseHookStruct));
                     // Only Point and MouseData are read. MouseData's high word, the wheel delta,
                     // goes in as the delta argument.
-                    MouseEventArgs e = new MouseEventArgs((MouseButtons)button, clickCount, mouseInfo.Point.x, mouseInfo.Point.y, mouseInfo.MouseData >> 16);
-                    OnMouseActivity(this, e);
+                    MouseEventArgs e = new MouseEventArgs(MouseButtons.Middle, 0, mouseInfo.Point.x, mouseInfo.Point.y, mouseInfo.MouseData >> 16);
+                    OnMouseWheel(this, e);
                 }
             }
 
