@@ -29,7 +29,7 @@ namespace WinUI.Draw
         /// Draws the one function named by pa.Function; an unknown name throws KeyNotFoundException
         /// from the dictionary lookup.
         /// </summary>
-        internal void Draw(System.Drawing.Graphics g, Params pa, Point mouse, int width, int height)
+        internal void Draw(Graphics g, Params pa, Point mouse, int width, int height)
         {
             if (string.IsNullOrEmpty(pa.Function))
             {
@@ -310,18 +310,18 @@ namespace WinUI.Draw
             {
                 char[] sl = new char[] { '\n' };
 
-                int version = s.IndexOf('#');
+                int posVersion = s.IndexOf('#');
                 int posPictures = s.IndexOf('\n');
                 int slStart = s.IndexOf('-');
                 // Each marker is required; without one the empty PreDef is returned.
-                if (posPictures < 0 || slStart < 0 || version < 0)
+                if (posPictures < 0 || slStart < 0 || posVersion < 0)
                 {
                     CSInterface.UILog.Debug("predef格式错误");
                     return pre;
                 }
                 // Substring's second argument is a length, so it spans past the newline; int.Parse
                 // tolerates the trailing whitespace only if nothing else follows.
-                pre.Version =int.Parse( s.Substring(version + 1, posPictures));
+                pre.Version =int.Parse( s.Substring(posVersion + 1, posPictures));
                 // Only lines between the first newline and the first '-' are scanned for pictures,
                 // so a '-' inside a picture line cuts this section short.
                 foreach (var item in s.Substring(posPictures, slStart - posPictures).Split(sl, StringSplitOptions.RemoveEmptyEntries))
@@ -329,12 +329,10 @@ namespace WinUI.Draw
                     var arr = item.Split(new char[] { ':' }, 2);
                     if (arr.Length >= 2)
                     {
-                        string type = arr[0];
-                        switch (type)
+                        switch (arr[0])
                         {
                             case "p":
-                                PicInfo pi = ParsePicture(arr[1].TrimStart('\r', '\n'));
-                                pre.Pictures.Add(pi);
+                                pre.Pictures.Add(ParsePicture(arr[1].TrimStart('\r', '\n')));
                                 break;
                             default:
                                 break;
@@ -386,7 +384,7 @@ namespace WinUI.Draw
                         func.Pos = ParsePosition(strs[i + 1]);
                         break;
                     case "-f":
-                        func.IsFill = strs[i + 1] == "1" ? true : false;
+                        func.IsFill = strs[i + 1] == "1";
                         break;
                     case "-c":
                         // An invalid colour throws, which aborts the whole FromString parse.
@@ -432,8 +430,7 @@ namespace WinUI.Draw
                 string str = strs[i].Trim();
                 if (str.StartsWith("f:"))
                 {
-                    var a = str.Substring(2);
-                    Function func = ParseFunction(a);
+                    Function func = ParseFunction(str.Substring(2));
                     if (func.Name != null)
                     {
                         layer.FuncList.Add(func);
