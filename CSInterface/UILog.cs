@@ -49,7 +49,7 @@ namespace CSInterface
         }
         public void Error(Exception err)
         {
-            log.Error<Exception>(err);
+            log.Error(err);
         }
         public void Error(string message)
         {
